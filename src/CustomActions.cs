@@ -641,7 +641,7 @@ namespace CustomAction
                     session["IS_RESTORE_DB_PROCESS_FAIL"] = "TRUE";
                 }
                 /* end: check the content of restore file */
-                Directory.Delete(RestoreFilePathSetByUser, true);
+                Directory.Delete(RestoreFilePathSetByUser.Replace(".zip", ""), true);
                 /* end: delete unzip file */
             }
             else
