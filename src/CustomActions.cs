@@ -969,7 +969,7 @@ namespace CustomAction
             System.Diagnostics.Process pro4;
             pro4 = new System.Diagnostics.Process();
             pro4.StartInfo.FileName = "cmd";
-            pro4.StartInfo.Arguments = "/c SET PATH=C:\\";
+            pro4.StartInfo.Arguments = "/c SET PATH=C:\\\\";
             pro4.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
             pro4.Start();
             pro4.WaitForExit();

@@ -73,6 +73,13 @@ namespace Tests
             StringAssert.Contains("<Version>3.0.5</Version>", File.ReadAllText(Dir + "/app/Setting.xml"));
             Assert.IsTrue(File.Exists(Dir + "/app/WebApp/images/eMap/floor.png"));
             Assert.IsFalse(Directory.Exists(Dir + "/backup1"));
+
+            // Restoring over the old database empties its tables first and sets the server version.
+            Sql("SA30", "INSERT INTO device VALUES ('c')");
+            CustomActions.RestoreOldDB(session);
+            Assert.AreEqual("FALSE", session["IS_RESTORE_DB_PROCESS_FAIL"]);
+            Assert.AreEqual("2", Sql("SA30", "SELECT count(*) FROM device"));
+            StringAssert.Contains("<Server_Version>3.0.5</Server_Version>", File.ReadAllText(Dir + "/app/Setting.xml"));
         }
 
         [Test]
