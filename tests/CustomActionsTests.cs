@@ -27,17 +27,6 @@ namespace Tests
             return session;
         }
 
-        private string StubsLog()
-        {
-            return File.Exists(Dir + "/stubs.log") ? File.ReadAllText(Dir + "/stubs.log") : "";
-        }
-
-        [SetUp]
-        public void LogStubsHere()
-        {
-            Environment.SetEnvironmentVariable("STUBS_LOG", Dir + "/stubs.log");
-        }
-
         [Test]
         public void CheckPasswrodCharacter_judges_length_and_characters()
         {

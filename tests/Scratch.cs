@@ -1,6 +1,9 @@
 using System;
+using System.Collections;
+using System.Configuration.Install;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using NUnit.Framework;
 
 namespace Tests
@@ -23,6 +26,7 @@ namespace Tests
             Directory.CreateDirectory(Path.Combine(Dir, "C:"));
             Sh("ln -s C: c:");
             Environment.CurrentDirectory = Dir;
+            Environment.SetEnvironmentVariable("STUBS_LOG", Dir + "/stubs.log");
         }
 
         [TearDown]
@@ -56,6 +60,25 @@ namespace Tests
         protected string Sql(string database, string sql)
         {
             return Sh("psql -h localhost -U postgres -tA -d " + database + " -c '" + sql.Replace("'", "'\\''") + "'");
+        }
+
+        /// <summary>
+        /// Plays the install utility's part, as example/ does: the parameters in the context, then
+        /// OnBeforeInstall and Install (Mono's Install leaves OnBeforeInstall out).
+        /// </summary>
+        protected static void Install(System.Configuration.Install.Installer installer, IDictionary state, params string[] parameters)
+        {
+            installer.Context = new InstallContext();
+            foreach (string parameter in parameters)
+                installer.Context.Parameters[parameter.Split('=')[0]] = parameter.Substring(parameter.IndexOf('=') + 1);
+            typeof(System.Configuration.Install.Installer).GetMethod("OnBeforeInstall", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(installer, new object[] { state });
+            installer.Install(state);
+        }
+
+        /// <summary>The stand-ins' log (STUBS_LOG, set per test to the scratch folder).</summary>
+        protected string StubsLog()
+        {
+            return File.Exists(Dir + "/stubs.log") ? File.ReadAllText(Dir + "/stubs.log") : "";
         }
     }
 }
