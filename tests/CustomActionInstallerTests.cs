@@ -62,6 +62,18 @@ namespace Tests
         }
 
         [Test]
+        public void Install_without_Node_shows_the_download_form_and_rolls_back()
+        {
+            // Node.js is off PATH. Mono's shell execute never hands an address to a browser, so the
+            // user closes the form instead of clicking its download button.
+            Environment.SetEnvironmentVariable("PATH", Path.GetDirectoryName(Environment.GetEnvironmentVariable("ComSpec")));
+            var state = new Hashtable();
+            var forms = User.Answers(() => Install(new CustomAction.CustomAction(), state, "PARAM=" + Dir + "/app|" + Dir + "/temp"), form => form.Close());
+            Assert.AreEqual(new[] { "FrmIsNode" }, forms.Select(f => f.GetType().Name));
+            Assert.IsFalse(state.Contains("myTargetDir") || Directory.Exists(Dir + "/app"));
+        }
+
+        [Test]
         public void Install_downloads_and_extracts_the_app_and_commit_registers_it()
         {
             ServeApp();
