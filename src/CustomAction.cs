@@ -17,7 +17,7 @@ using File = System.IO.File;
 namespace CustomAction
 {
     [RunInstaller(true)]
-    public partial class CustomAction : Installer
+    public partial class CustomAction : System.Configuration.Install.Installer
     {
         private ServiceController service = null;
 

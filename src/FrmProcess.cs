@@ -75,24 +75,24 @@ namespace CustomAction
         {
             if (e.Cancelled)
             {
-                LblStatus.Text = "İndirlen dosyalar iptal edildi.";
+                LblStatus.Invoke(new Action(() => LblStatus.Text = "İndirlen dosyalar iptal edildi."));
 
             }
             else if (e.Error != null)
             {
-                LblStatus.Text = "Kaynak dosyaların indirilmesi başarısız.";
+                LblStatus.Invoke(new Action(() => LblStatus.Text = "Kaynak dosyaların indirilmesi başarısız."));
             }
             else
             {
 
-                LblStatus.Text = "Kaynak dosya açılıyor.";
+                LblStatus.Invoke(new Action(() => LblStatus.Text = "Kaynak dosya açılıyor."));
 
                 using (ZipArchive archive = ZipFile.OpenRead(System.IO.Path.Combine(TempFolder, "NitrogenPDA.zip")))
                 {
                     int totalFiles = archive.Entries.Count;
                     int extractedFiles = 0;
 
-                    PrgBar.Maximum = totalFiles;
+                    PrgBar.Invoke(new Action(() => PrgBar.Maximum = totalFiles));
                     foreach (ZipArchiveEntry entry in archive.Entries)
                     {
 
@@ -114,7 +114,7 @@ namespace CustomAction
                     }
                 }
 
-                LblStatus.Text = "Npm paketleri kuruluyor.";
+                LblStatus.Invoke(new Action(() => LblStatus.Text = "Npm paketleri kuruluyor."));
 
                 Process process = new Process();
                 process.StartInfo.FileName = "cmd.exe";
@@ -131,7 +131,7 @@ namespace CustomAction
 
         private void ProcessExited(object sender, EventArgs e)
         {
-            Close();
+            Invoke(new Action(Close));
         }
 
         private bool IsInsideAppFolder(string path)

@@ -82,6 +82,7 @@ namespace Tests
             var forms = User.Answers(() => Install(installer, state, "PARAM=" + Dir + "/app|" + Dir + "/temp"), form => { });
 
             Assert.AreEqual(new[] { "FrmProcess" }, forms.Select(f => f.GetType().Name));
+            StringAssert.DoesNotContain("ora_dba", StubsLog(), "the other installer's steps stay out");
             Assert.IsTrue(File.Exists(Dir + "/temp/NitrogenPDA.zip"));
             StringAssert.Contains("nitrogenpda", File.ReadAllText(Dir + "/app/package.json"));
             Assert.IsTrue(File.Exists(Dir + "/app/package-lock.json"), "npm i ran in the app folder");
