@@ -128,11 +128,16 @@ namespace Tests
         }
 
         [Test]
-        public void RestoreNewDB_recreates_SA30_from_InitialDB_backup_and_sql()
+        public void RestoreDBWithoutSchema_and_RestoreNewDB_bring_SA30_back_from_InitialDB()
         {
             MakeDatabaseAndApp();
             Sh("pg_dump -h localhost -U postgres --format custom --file app/InitialDB.backup SA30");
             File.WriteAllText(Dir + "/app/InitialDB.sql", "INSERT INTO device VALUES ('c');");
+            Sql("postgres", "DROP DATABASE \"SA30\"");
+            Sql("postgres", "CREATE DATABASE \"SA30\"");
+
+            CustomActions.RestoreDBWithoutSchema(NewSession());
+            Assert.AreEqual("2", Sql("SA30", "SELECT count(*) FROM device"));
             Sql("SA30", "DELETE FROM device");
 
             CustomActions.RestoreNewDB(NewSession());
