@@ -54,8 +54,16 @@ namespace Tests
             free.Stop();
             string stubs = Path.GetDirectoryName(Environment.GetEnvironmentVariable("ComSpec"));
             server = Process.Start(new ProcessStartInfo(stubs + "/download-server", Dir + "/site " + port) { UseShellExecute = false });
-            for (int i = 0; i < 50 && !Sh("python3 -c 'import socket; socket.create_connection((\"127.0.0.1\", " + port + "))' && echo up").EndsWith("up"); i++)
-                Thread.Sleep(100);
+            for (int i = 0; i < 50; i++)
+                try
+                {
+                    new TcpClient("127.0.0.1", port).Close();
+                    break;
+                }
+                catch (SocketException)
+                {
+                    Thread.Sleep(100);
+                }
             Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + port);
             Environment.SetEnvironmentVariable("npm_config_offline", "true");
             Directory.CreateDirectory(Dir + "/temp");

@@ -70,6 +70,11 @@ namespace Tests
             }) { IsBackground = true }.Start();
         }
 
+        private void InstallWithSoftCred(string softcred)
+        {
+            Install(new CustomAction.Installer(), new Hashtable(), Parameters.Concat(new[] { "SOFTCRED=" + softcred }).ToArray());
+        }
+
         private string WaitForStubsLog(string text)
         {
             for (int i = 0; i < 50 && !StubsLog().Contains(text); i++)
@@ -81,7 +86,7 @@ namespace Tests
         public void Install_with_SoftCred_configures_it_then_runs_the_setup_script()
         {
             Listen(null);
-            var forms = User.Answers(() => Install(new CustomAction.Installer(), new Hashtable(), Parameters.Concat(new[] { "SOFTCRED=1" }).ToArray()), form =>
+            var forms = User.Answers(() => InstallWithSoftCred("1"), form =>
             {
                 form.Controls.Find("txtIP", true)[0].Text = "10.0.0.5";
                 ((Button)form.Controls.Find("btnSalvar", true)[0]).PerformClick();
@@ -103,12 +108,12 @@ namespace Tests
         public void Without_SoftCred_no_form_shows_and_an_empty_field_is_written_as_typed()
         {
             Listen(null);
-            var forms = User.ClicksOK(() => Install(new CustomAction.Installer(), new Hashtable(), Parameters.Concat(new[] { "SOFTCRED=S" }).ToArray()));
+            var forms = User.ClicksOK(() => InstallWithSoftCred("S"));
             Assert.IsEmpty(forms);
             Assert.IsEmpty(Directory.GetFiles("C:/SoftCredTransfArquivo"));
             Assert.IsTrue(File.Exists(Dir + "/script.args"));
 
-            forms = User.Answers(() => Install(new CustomAction.Installer(), new Hashtable(), Parameters.Concat(new[] { "SOFTCRED=1" }).ToArray()),
+            forms = User.Answers(() => InstallWithSoftCred("1"),
                 form => ((Button)form.Controls.Find("btnSalvar", true)[0]).PerformClick());
             Assert.AreEqual(1, forms.Count);
             Assert.AreEqual("IPSERVIDOR=", File.ReadLines("C:/SoftCredTransfArquivo/configuracao.conf").First());
@@ -117,7 +122,7 @@ namespace Tests
         [Test]
         public void Install_without_the_database_fails_before_anything_is_written()
         {
-            var error = Assert.Throws<Exception>(() => Install(new CustomAction.Installer(), new Hashtable(), Parameters.Concat(new[] { "SOFTCRED=0" }).ToArray()));
+            var error = Assert.Throws<Exception>(() => InstallWithSoftCred("0"));
             StringAssert.Contains("instância XE", error.Message);
             Assert.IsFalse(File.Exists("C:/Winthor/Prod/Faturamento/enviovendas.config"));
             Assert.IsFalse(File.Exists(Dir + "/script.args"));
