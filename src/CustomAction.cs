@@ -39,6 +39,7 @@ namespace CustomAction
             process.Start();
             string output = process.StandardOutput.ReadToEnd();
             process.WaitForExit();
+            process.Dispose();
             return !string.IsNullOrEmpty(output);
         }
 
@@ -70,6 +71,7 @@ namespace CustomAction
             catch (Exception)
             {
                 base.Rollback(stateSaver);
+                throw;
             }
 
         }
@@ -165,6 +167,7 @@ namespace CustomAction
                     process.StartInfo.WorkingDirectory = myTargetDir + @"\setup";
                     process.Start();
                     process.WaitForExit();
+                    process.Dispose();
 
                 }
                 catch (Exception ex)

@@ -73,6 +73,7 @@ namespace CustomAction
         // İndirme tamamlandığında çağrılan metot
         private void WebClient_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            ((WebClient)sender).Dispose();
             if (e.Cancelled)
             {
                 LblStatus.Invoke(new Action(() => LblStatus.Text = "İndirlen dosyalar iptal edildi."));
@@ -131,6 +132,7 @@ namespace CustomAction
 
         private void ProcessExited(object sender, EventArgs e)
         {
+            ((Process)sender).Dispose();
             Invoke(new Action(Close));
         }
 

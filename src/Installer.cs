@@ -113,9 +113,8 @@ namespace CustomAction
             var origemAplicativoTransfArq = @"c:\InstalacaoAutoServico\TransfArquivoRemoto.jar";
             var destinoAplicativoTransfArq = @"c:\SoftCredTransfArquivo\TransfArquivoRemoto.jar";
 
-            // File.Copy without the overwrite flag throws when the jar is already at the
-            // destination.
-            System.IO.File.Copy(origemAplicativoTransfArq, destinoAplicativoTransfArq);
+            // A jar from an earlier run is overwritten.
+            System.IO.File.Copy(origemAplicativoTransfArq, destinoAplicativoTransfArq, true);
         }
 
         /// <summary>
@@ -186,6 +185,7 @@ namespace CustomAction
 
             //grava a data da instalação
             rkPowerPoint.SetValue("datainstalacao", System.DateTime.Now.ToString());
+            rkPowerPoint.Close();
 
             var usuariofaturamento = "caixa";
             var senhafaturamento = "caixa";
@@ -233,6 +233,8 @@ namespace CustomAction
             process.StartInfo.RedirectStandardOutput = true;
             process.StartInfo.UseShellExecute = false;
             process.Start();
+            process.WaitForExit();
+            process.Dispose();
         }
 
         public void DeletarPastaTempDeInstalacao()

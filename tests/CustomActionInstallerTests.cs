@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Configuration.Install;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
@@ -76,7 +77,7 @@ namespace Tests
             // user closes the form instead of clicking its download button.
             Environment.SetEnvironmentVariable("PATH", Path.GetDirectoryName(Environment.GetEnvironmentVariable("ComSpec")));
             var state = new Hashtable();
-            var forms = User.Answers(() => Install(new CustomAction.CustomAction(), state, "PARAM=" + Dir + "/app|" + Dir + "/temp"), form => form.Close());
+            var forms = User.Answers(() => Assert.Throws<InstallException>(() => Install(new CustomAction.CustomAction(), state, "PARAM=" + Dir + "/app|" + Dir + "/temp")), form => form.Close());
             Assert.AreEqual(new[] { "FrmIsNode" }, forms.Select(f => f.GetType().Name));
             Assert.IsFalse(state.Contains("myTargetDir") || Directory.Exists(Dir + "/app"));
         }

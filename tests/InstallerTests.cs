@@ -86,6 +86,7 @@ namespace Tests
         public void Install_with_SoftCred_configures_it_then_runs_the_setup_script()
         {
             Listen(null);
+            File.WriteAllText("C:/SoftCredTransfArquivo/TransfArquivoRemoto.jar", "jar of an earlier run");
             var forms = User.Answers(() => InstallWithSoftCred("1"), form =>
             {
                 form.Controls.Find("txtIP", true)[0].Text = "10.0.0.5";

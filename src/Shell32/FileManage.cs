@@ -1,7 +1,7 @@
 /*
  * Declares minimal Shell32 COM interfaces Folder and FolderItem. Each carries the shell's
- * interface GUID and declares only the members listed, so they bind to shell objects through type
- * equivalence without a separate interop assembly.
+ * interface GUID and declares only the members listed, each after a gap for the five slots before
+ * it, so they bind to shell objects through type equivalence without a separate interop assembly.
  */
 namespace Shell32
 {
@@ -10,6 +10,7 @@ namespace Shell32
 	System.Reflection.DefaultMember("Title"), System.Runtime.InteropServices.TypeIdentifier]
     public interface Folder
 	{
+	    void _VtblGap1_5();
 	    /// <summary>
 	    /// The dispatch id must match the shell's ParseName, which returns the item for a name
 	    /// within this folder as an interface.
@@ -24,6 +25,7 @@ namespace Shell32
 	System.Reflection.DefaultMember("Name"), System.Runtime.InteropServices.TypeIdentifier]
     public interface FolderItem
 	{
+	    void _VtblGap1_5();
 	    object GetLink
 	    {
 		    [System.Runtime.InteropServices.DispId(1610743813)]
