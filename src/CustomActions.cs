@@ -44,7 +44,7 @@ namespace CustomAction
                 {
                     if (!whiteSpacePattern.IsMatch(customerPortNumber))
                     {
-                        if (Int64.Parse(customerPortNumber) != 80)
+                        if (!objNotIntegerPattern.IsMatch(customerPortNumber) || Int64.Parse(customerPortNumber) != 80)
                         {
                             isPortNumberRight = false;
                         }
@@ -85,7 +85,7 @@ namespace CustomAction
 
                     Int64.Parse(httpPortNumber) > 65535)
                 {
-                    if (Int64.Parse(httpPortNumber) != 80)
+                    if (!objNotIntegerPattern.IsMatch(httpPortNumber) || Int64.Parse(httpPortNumber) != 80)
                     {
                         isPortNumberRight = false;
                     }
@@ -112,7 +112,7 @@ namespace CustomAction
             string StrPort = session["AI_TOMCAT_HTTP_PORT"];
             int Port = Convert.ToInt32(StrPort);
             bool IsPortFree = true;
-            if (Port<=65535 || Port>1023 || Port ==80)
+            if ((Port<=65535 && Port>1023) || Port ==80)
             {
                 IPGlobalProperties ip = IPGlobalProperties.GetIPGlobalProperties();
                 TcpConnectionInformation[] t = ip.GetActiveTcpConnections();
@@ -431,7 +431,7 @@ namespace CustomAction
             session.Log("Server Add Tomcat Java Value");
             string strTomcatDir = session["TOMCAT_DIR"];
 
-            Environment.SetEnvironmentVariable("PATH", "%PATH%" + ";" + strTomcatDir + "\\bin");
+            Environment.SetEnvironmentVariable("PATH", Environment.GetEnvironmentVariable("PATH") + ";" + strTomcatDir + "\\bin");
             string command = "Tomcat7.exe //US//Tomcat7 --JvmMs=128 --JvmMx=512";
             RunCmd run = new RunCmd(command, @"C:\dumpResult.txt", true, "Append", "Tomcat set value");
             run.Result();
@@ -1177,6 +1177,7 @@ namespace CustomAction
             RegistryKey parentKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(path, true);
             if (parentKey == null) return "NotExit";
             string val = parentKey.GetValue(ValName) as string;
+            parentKey.Close();
             if (val == null) return "NotExit";
             return val;
         }

@@ -23,7 +23,7 @@ namespace CustomAction
             // pg_dump reads PGPASSWORD, so it does not prompt; the variable applies to this
             // process and to the processes it starts.
             Environment.SetEnvironmentVariable("PGPASSWORD", postgresLoginPassword);
-            Environment.SetEnvironmentVariable("PATH", "%PATH%;" + postgresInstallPath + @"\bin");
+            Environment.SetEnvironmentVariable("PATH", Environment.GetEnvironmentVariable("PATH") + ";" + postgresInstallPath + @"\bin");
             objRunCmd.Result(dumpCommand,"C:\\dumpResult.txt",true,"Append","Test");
             // FileInfo.Length throws FileNotFoundException when no dump file exists, so that case
             // surfaces as an exception rather than as false.
@@ -43,7 +43,7 @@ namespace CustomAction
             Boolean isCorrect = false;
             RunCmd objRunCmd = new RunCmd();
             Environment.SetEnvironmentVariable("PGPASSWORD", postgresLoginPassword);
-            Environment.SetEnvironmentVariable("PATH", "%PATH%;" + postgresInstallPath + @"\bin");
+            Environment.SetEnvironmentVariable("PATH", Environment.GetEnvironmentVariable("PATH") + ";" + postgresInstallPath + @"\bin");
             objRunCmd.Result(dumpCommand, "C:\\dumpResult.txt", true, "Append", "Test");
             FileInfo myFile = new FileInfo(dumpFileToPath);
             if (myFile.Length != 0)
@@ -61,7 +61,7 @@ namespace CustomAction
             Boolean isCorrect = false;
             RunCmd objRunCmd = new RunCmd();
             Environment.SetEnvironmentVariable("PGPASSWORD", postgresLoginPassword);
-            Environment.SetEnvironmentVariable("PATH", "%PATH%;" + postgresInstallPath + @"\bin");
+            Environment.SetEnvironmentVariable("PATH", Environment.GetEnvironmentVariable("PATH") + ";" + postgresInstallPath + @"\bin");
             objRunCmd.Result(dumpCommand, "C:\\dumpResult.txt", true, "Append", "Test");
             FileInfo myFile = new FileInfo(dumpFileToPath);
             if (myFile.Length != 0)

@@ -6,6 +6,7 @@
  * same path.
  */
 using System;
+using System.Linq;
 using System.Xml;
 
 namespace CustomAction
@@ -102,7 +103,8 @@ namespace CustomAction
             xdoc.Load(serverFile);
             XmlNodeList nodelist = xdoc.SelectNodes("/Server/Service/Connector");
 
-            foreach (XmlNode xn in nodelist)
+            // A copy of the list, since removing a node ends the enumeration of the list itself.
+            foreach (XmlNode xn in nodelist.Cast<XmlNode>().ToList())
             {
                 // A connector without an SSLEnabled attribute throws on the null attribute and is
                 // skipped by the empty catch.
@@ -169,8 +171,8 @@ namespace CustomAction
             xdoc.Save(webXml);
         }
         /// <summary>
-        /// Removes only the first security-constraint in the file, whichever it is, and saves the
-        /// file even when none exists.
+        /// Removes the first security-constraint named securedweb, the one addSSLAutoRedirect adds,
+        /// and saves the file even when none exists.
         /// </summary>
         public void delSSLAutoRedirect(String webXml)
         {
@@ -180,6 +182,8 @@ namespace CustomAction
 
             foreach (XmlNode xn in nodelist)
             {
+                if (xn.SelectSingleNode("web-resource-collection/web-resource-name")?.InnerText != "securedweb")
+                    continue;
                 xn.ParentNode.RemoveChild(xn);
                 break;
             }

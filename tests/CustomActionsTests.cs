@@ -46,6 +46,7 @@ namespace Tests
         [TestCase("1023", "FALSE")]
         [TestCase("123456", "FALSE")]
         [TestCase("", "FALSE")]
+        [TestCase("80a", "FALSE")]
         public void Port_fields_take_80_and_1024_to_65535(string port, string verdict)
         {
             var session = With("AI_TOMCAT_HTTP_PORT=" + port, "EDIT_GET_CUSTOMER_VNC_PORTNUMBER=" + port);
@@ -187,6 +188,7 @@ namespace Tests
             CustomActions.ServerAddTomcatJavaValue(With("TOMCAT_DIR=" + Dir + "/tomcat/"));
             StringAssert.Contains("tomcat7 //US//Tomcat7 --JvmMs=128 --JvmMx=512", StubsLog());
             StringAssert.Contains("Tomcat set value", File.ReadAllText(Dir + "/C:/dumpResult.txt"));
+            StringAssert.Contains(":/usr/bin", Environment.GetEnvironmentVariable("PATH"), "PATH keeps its folders");
         }
 
         [Test]
