@@ -1,9 +1,9 @@
 /*
  * Rebuilds the language table of the local SA31 PostgreSQL database from the copy in SA31_org. It
- * drops the table, creates it empty, reads every row from SA31_org ordered by lid, then inserts
- * each row into SA31. Each step opens and closes its own connection and swallows any exception, so
- * a failed step reports nothing and later steps still run. dropLangTable_SA31 performs only the
- * drop.
+ * reads every row from SA31_org ordered by lid and, only when that read succeeds, drops the table,
+ * creates it empty, then inserts each row into SA31. Each step opens and closes its own connection.
+ * The drop and the create swallow any exception, so a failed step reports nothing and later steps
+ * still run; a failed insert goes on to the caller. dropLangTable_SA31 performs only the drop.
  */
 using System;
 using System.Collections.Generic;
@@ -25,10 +25,11 @@ namespace CustomAction
             NpgsqlConnection pgConn_SA31 = new NpgsqlConnection(string.Format("Server=127.0.0.1;User Id=postgres;Password={0};Database=SA31", postgresqlPwd));
             NpgsqlConnection pgConn_SA31_org = new NpgsqlConnection(string.Format("Server=127.0.0.1;User Id=postgres;Password={0};Database=SA31_org", postgresqlPwd));
 
-            drop_language(pgConn_SA31);
-            create_language(pgConn_SA31);
             language mylanguage = new language();
             List<String[]> languagelist = mylanguage.getLanguagelist(pgConn_SA31_org);
+            if (languagelist == null) return;
+            drop_language(pgConn_SA31);
+            create_language(pgConn_SA31);
 
             mylanguage.syncRoleTable_SA31(pgConn_SA31, languagelist);
         }
@@ -82,9 +83,8 @@ namespace CustomAction
             }
             /// <summary>
             /// Inserts rows one by one with the explicit lid from the source, outside any
-            /// transaction. A failing row, such as one with a duplicate tag, stops the loop and
-            /// leaves the rows already inserted. A null list throws inside the try, so nothing is
-            /// inserted.
+            /// transaction. A failing row, such as one with a duplicate tag, stops the loop, leaves
+            /// the rows already inserted and goes on to the caller.
             /// </summary>
             public void syncRoleTable_SA31(NpgsqlConnection conn, List<String[]> languagelist_org)
             {
@@ -110,6 +110,7 @@ namespace CustomAction
                 catch (Exception)
                 {
                     conn.Close();
+                    throw;
                 }
             }
         }

@@ -4,8 +4,8 @@
  * takes the old account list plus the old and new role lists. It first overwrites new rows that
  * share an old aid, then inserts the remaining old accounts with their role id translated by role
  * name. Column names come from enum member names and every value passes through sqlLiteral.
- * Readers return null on any error, and the sync stops silently, leaving statements already run in
- * place.
+ * Readers return null on any error, and the sync stops at a failing statement, leaving statements
+ * already run in place, and passes the error on.
  */
 using System;
 using System.Collections.Generic;
@@ -80,7 +80,7 @@ namespace CustomAction
         /// <summary>
         /// Expects a closed connection to the new database, since it opens and closes it itself.
         /// Each row is its own statement with no transaction, so a failure part way keeps the
-        /// earlier rows and skips the rest without telling the caller.
+        /// earlier rows, skips the rest and goes on to the caller.
         /// </summary>
         public void syncAccountTable_SA31(NpgsqlConnection conn, List<string[]> accountlist_SA30, List<string[]> rolelist_SA30, List<string[]> rolelist_SA31)
         {
@@ -90,13 +90,12 @@ namespace CustomAction
                 for (int i = 0; i < accountlist_SA30.Count; i++)
                 {
                         // Placeholders follow the args order below, not the column order: name is
-                        // {11}, enable {10} and the where key {12}. rid is written as the raw old
-                        // id here, while the insert below maps it by role name. An old aid with no
-                        // matching new row updates nothing.
+                        // {11}, enable {10} and the where key {12}. rid is mapped by role name, as
+                        // in the insert below. An old aid with no matching new row updates nothing.
                         string str = "update account set name={11}, password={0}, rid={1}, description={2},email={3},email2={4},phone={5},active={6},recvmail={7},recvsms={8}, lasteventid={9},enable={10} where aid={12}";
                         object[] args = 
                     {
-                        accountlist_SA30[i][(int)account_30_enum.password],  accountlist_SA30[i][(int)account_30_enum.rid],
+                        accountlist_SA30[i][(int)account_30_enum.password],  getMappingId(accountlist_SA30[i][(int)account_30_enum.rid],rolelist_SA30,rolelist_SA31),
                         accountlist_SA30[i][(int)account_30_enum.description], accountlist_SA30[i][(int)account_30_enum.email],accountlist_SA30[i][(int)account_30_enum.email2],
                         accountlist_SA30[i][(int)account_30_enum.phone], accountlist_SA30[i][(int)account_30_enum.active], accountlist_SA30[i][(int)account_30_enum.recvmail], 
                         accountlist_SA30[i][(int)account_30_enum.recvsms], accountlist_SA30[i][(int)account_30_enum.lasteventid], "True", accountlist_SA30[i][(int)account_30_enum.name], accountlist_SA30[i][(int)account_30_enum.aid]
@@ -149,7 +148,7 @@ namespace CustomAction
 
                 conn.Close();
             }
-            catch (Exception e) { conn.Close(); }
+            catch (Exception e) { conn.Close(); throw; }
         }
         /// <summary>
         /// Loads every old account row ordered by aid, each as a 17-slot string array, with SQL

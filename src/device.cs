@@ -176,6 +176,7 @@ namespace CustomAction
                 {
                     newId = datareader[0].ToString();
                 }
+                datareader.Close();
             }
             return newId;
         }
@@ -224,6 +225,7 @@ namespace CustomAction
                 {
                     newId = datareader[0].ToString();
                 }
+                datareader.Close();
             }
             return newId;
         }
@@ -318,7 +320,7 @@ namespace CustomAction
                 }
                 conn.Close();
             }
-            catch (Exception e) { conn.Close(); }
+            catch (Exception e) { conn.Close(); throw; }
 
 
         }

@@ -118,7 +118,7 @@ namespace CustomAction
                 }
                 conn.Close();
             }
-            catch (Exception e) { conn.Close(); }
+            catch (Exception e) { conn.Close(); throw; }
         }
         /// <summary>
         /// Reads all old groups ordered by gid as 7-slot string arrays, or returns null on any

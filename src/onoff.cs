@@ -49,7 +49,7 @@ namespace CustomAction
 
         private static string escapeValue(string value)
         {
-            return value == null ? null : value.Replace("'", "''");
+            return value == null ? "null" : "'" + value.Replace("'", "''") + "'";
         }
 
         /// <summary>
@@ -64,7 +64,7 @@ namespace CustomAction
             string baseMacs = null;
             foreach (string[] device in oldDevlist)
             {
-                if (oldId.Equals(device[0]))
+                if (device[0].Equals(oldId))
                 {
                     baseMacs = device[1];
                     break;
@@ -90,10 +90,10 @@ namespace CustomAction
                 conn.Open();
                 foreach (string[] item in onofflist_SA30)
                 {
-                    string cmdstr = "insert into onoff ({0}, {1}, {2},{3},{4}, {5}, {6},{7}) values('{8}','{9}','{10}'," +
-                        " '{11}','{12}','{13}','{14}', '{15}')";
+                    string cmdstr = "insert into onoff ({0}, {1}, {2},{3},{4}, {5}, {6},{7}) values({8},{9},{10}," +
+                        " {11},{12},{13},{14}, {15})";
                     // The oid column is left out of the insert, and every value, the mapped id
-                    // included, goes in as a quoted string literal.
+                    // included, goes in as a quoted string literal, or as null for an old NULL.
                     cmdstr = string.Format(cmdstr, onoff_enum_SA31.device_id, onoff_enum_SA31.maclist,
                         onoff_enum_SA31.lastbootuptime, onoff_enum_SA31.powertime, onoff_enum_SA31.amtaccount, onoff_enum_SA31.amtpasswd,
                         onoff_enum_SA31.capability, onoff_enum_SA31.ts, escapeValue(getMappingId(item[(int)onoff_enum_SA30.device_id], devlist_SA30, devlist_SA31)), escapeValue(item[(int)onoff_enum_SA30.maclist]),
@@ -106,9 +106,10 @@ namespace CustomAction
             }
             catch (Exception)
             {
-                // A failing insert ends the loop; rows already inserted stay, and the caller is
-                // not told.
+                // A failing insert ends the loop; rows already inserted stay, and the error goes on
+                // to the caller.
                 conn.Close();
+                throw;
             }
         }
 
@@ -122,12 +123,12 @@ namespace CustomAction
                 NpgsqlDataReader reader = cmd.ExecuteReader();
                 while (reader.Read())
                 {
-                    // Sized to the 9 old columns: a NULL column becomes empty text, and a table
-                    // with more than 9 columns throws, which makes the method return null.
+                    // Sized to the 9 old columns: a NULL column stays null, and a table with more
+                    // than 9 columns throws, which makes the method return null.
                     string[] protection = new string[(int)onoff_enum_SA30.count];                    
                     for (int i = 0; i < reader.FieldCount; i+=1)
                     {
-                        protection[i] = reader[i].ToString();
+                        protection[i] = reader.IsDBNull(i) ? null : reader[i].ToString();
                     }
                     onofflist.Add(protection);
                 }

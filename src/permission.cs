@@ -3,7 +3,7 @@
  * getPermissionlist_SA30 loads the old rows. syncPermissionTable_SA31 inserts each link whose role
  * id is not 1, 2 or 3, translating the role id by role name and swapping privilege ids 8 and 9.
  * Statements are built as text with quoted values and run without a transaction. An error closes
- * the connection and drops the remaining rows.
+ * the connection, drops the remaining rows and goes on to the caller.
  */
 using System;
 using System.Collections.Generic;
@@ -109,7 +109,7 @@ namespace CustomAction
 
                 conn.Close();
             }
-            catch (Exception e) { conn.Close(); }
+            catch (Exception e) { conn.Close(); throw; }
         }
         /// <summary>
         /// Reads all old permission rows ordered by pid as 3-slot string arrays, or returns null on

@@ -3,7 +3,8 @@
  * before ts. getProtectionlist_SA30 reads old rows into string arrays indexed by the SA30 enum.
  * syncProtectionTable_SA31 inserts each one with its device id remapped by MAC string through
  * getMappingId and capability set to an empty string. Both public methods open and close the
- * connection themselves, so it must be closed on entry, and both swallow errors after closing it.
+ * connection themselves, so it must be closed on entry. After closing it on an error, the getter
+ * returns null and the sync passes the error on.
  */
 using System;
 using System.Collections.Generic;
@@ -57,7 +58,7 @@ namespace CustomAction
 
         private static string escapeValue(string value)
         {
-            return value == null ? null : value.Replace("'", "''");
+            return value == null ? "null" : "'" + value.Replace("'", "''") + "'";
         }
 
         /// <summary>
@@ -71,7 +72,7 @@ namespace CustomAction
             string baseMacs = null;
             foreach (string[] device in oldDevlist)
             {
-                if (oldId.Equals(device[0]))
+                if (device[0].Equals(oldId))
                 {
                     baseMacs = device[1];
                     break;
@@ -98,11 +99,11 @@ namespace CustomAction
                 conn.Open();
                 foreach (string[] item in protectionlist_SA30)
                 {
-                    string cmdstr = "insert into protection ({0},{1},{2},{3},{4},{5},{6},{7},{8},{9},{10}) values('{11}','{12}','{13}'," +
-                        "'{14}','{15}','{16}','{17}','{18}','{19}','{20}','{21}')";
-                    // Eleven columns take eleven quoted values. capability gets the empty literal
-                    // '' because old rows carry no such field, and the enum names fill in the
-                    // column list.
+                    string cmdstr = "insert into protection ({0},{1},{2},{3},{4},{5},{6},{7},{8},{9},{10}) values({11},{12},{13}," +
+                        "{14},{15},{16},{17},{18},{19},'{20}',{21})";
+                    // Eleven columns take eleven quoted values, or null for an old NULL.
+                    // capability gets the empty literal '' because old rows carry no such field,
+                    // and the enum names fill in the column list.
                     cmdstr = string.Format(cmdstr, protection_enum_SA31.device_id, protection_enum_SA31.installed,
                         protection_enum_SA31.expired, protection_enum_SA31.activated, protection_enum_SA31.newversion, protection_enum_SA31.enable, protection_enum_SA31.warningmsg,
                         protection_enum_SA31.actionmsg, protection_enum_SA31.version, protection_enum_SA31.capability, protection_enum_SA31.ts, escapeValue(getMappingId(item[(int)protection_enum_SA30.device_id], devlist_SA30, devlist_SA31)), escapeValue(item[(int)protection_enum_SA30.installed]),
@@ -117,6 +118,7 @@ namespace CustomAction
             {
                 // Any failure stops the copy part way; rows inserted before it remain.
                 conn.Close();
+                throw;
             }
         }
 
@@ -131,11 +133,11 @@ namespace CustomAction
                 while (reader.Read())
                 {
                     // Holds 11 fields; extra table columns throw, which turns into a null result,
-                    // and NULL columns read as empty text.
+                    // and NULL columns read as null.
                     string[] protection = new string[(int)protection_enum_SA30.count];                    
                     for (int i = 0; i < reader.FieldCount; i+=1)
                     {
-                        protection[i] = reader[i].ToString();
+                        protection[i] = reader.IsDBNull(i) ? null : reader[i].ToString();
                     }
                     protectionlist.Add(protection);
                 }

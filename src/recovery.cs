@@ -4,7 +4,8 @@
  * syncRecoveryTable_SA31 inserts each row with its device id remapped by MAC string and capability
  * set to an empty string. It also passes latestbackup through getLatestbackupTime, so times that
  * do not parse become SQL NULL. The connection must be closed when either public method is called,
- * since each opens and closes it; errors are swallowed after closing.
+ * since each opens and closes it. After closing it on an error, the getter returns null and the
+ * sync passes the error on.
  */
 using System;
 using System.Collections.Generic;
@@ -55,13 +56,13 @@ namespace CustomAction
 
         private static string escapeValue(string value)
         {
-            return value == null ? null : value.Replace("'", "''");
+            return value == null ? "null" : "'" + value.Replace("'", "''") + "'";
         }
 
         /// <summary>
         /// Returns SQL text, not a value: the unquoted word null when the input does not parse as a
         /// DateTime under the current culture, otherwise the input wrapped in single quotes. An old
-        /// NULL column arrives as empty text, so it yields null.
+        /// NULL column arrives as null, so it yields null.
         /// </summary>
         private string getLatestbackupTime (string latesttime)
         {
@@ -84,7 +85,7 @@ namespace CustomAction
             string baseMacs = null;
             foreach (string[] device in oldDevlist)
             {
-                if (oldId.Equals(device[0]))
+                if (device[0].Equals(oldId))
                 {
                     baseMacs = device[1];
                     break;
@@ -111,11 +112,11 @@ namespace CustomAction
                 conn.Open();
                 foreach (string[] item in recoverylist_SA30)
                 {
-                    // Placeholder {18} alone is unquoted, because getLatestbackupTime already
-                    // supplies either null or a quoted literal; quoting it again would turn null
-                    // into the text 'null'.
-                    string cmdstr = "insert into recovery ({0},{1},{2},{3},{4},{5},{6},{7},{8},{9},{10},{11}) values('{12}','{13}','{14}'," +
-                        "'{15}','{16}','{17}',{18},'{19}','{20}','{21}','{22}','{23}')";
+                    // Placeholder {22}, the empty capability, alone is quoted, because escapeValue and
+                    // getLatestbackupTime already supply either null or a quoted literal; quoting
+                    // again would turn null into the text 'null'.
+                    string cmdstr = "insert into recovery ({0},{1},{2},{3},{4},{5},{6},{7},{8},{9},{10},{11}) values({12},{13},{14}," +
+                        "{15},{16},{17},{18},{19},{20},{21},'{22}',{23})";
                     // Twelve columns receive the mapped device id, eight copied old fields, the
                     // backup time, an empty capability and the old ts; rid is not written.
                     cmdstr = string.Format(cmdstr, recovery_enum_SA31.device_id, recovery_enum_SA31.installed,
@@ -131,8 +132,9 @@ namespace CustomAction
             }
             catch (Exception)
             {
-                // A failing insert halts the loop without notice; earlier rows remain.
+                // A failing insert halts the loop; earlier rows remain, and the error goes on.
                 conn.Close();
+                throw;
             }
         }
 
@@ -147,11 +149,11 @@ namespace CustomAction
                 while (reader.Read())
                 {
                     // Sized to the 12 old columns; more columns throw and the method returns null,
-                    // while NULL columns become empty text.
+                    // while NULL columns stay null.
                     string[] recovery = new string[(int)recovery_enum_SA30.count];                    
                     for (int i = 0; i < reader.FieldCount; i+=1)
                     {
-                        recovery[i] = reader[i].ToString();
+                        recovery[i] = reader.IsDBNull(i) ? null : reader[i].ToString();
                     }
                     recoverylist.Add(recovery);
                 }

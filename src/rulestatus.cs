@@ -1,8 +1,8 @@
 /*
  * Seeds one rulestatus row for each did read from the device table, with its four rule flags set
  * to the text FALSE. The method opens and closes the connection itself, so the caller must pass it
- * closed. Any error closes the connection and is swallowed, and rows already inserted stay in
- * place.
+ * closed. Any error closes the connection and goes on to the caller, and rows already inserted
+ * stay in place.
  */
 using System;
 using System.Collections.Generic;
@@ -50,6 +50,7 @@ namespace CustomAction
                     string did = reader[0].ToString();
                     did_list.Add(did);
                 }
+                reader.Close();
                 foreach (string did in did_list)
                 {
                     string cmdstr = "insert into rulestatus ({0}, {1},{2}, {3},{4}) values('{5}','{6}','{7}','{8}','{9}')";
@@ -64,6 +65,7 @@ namespace CustomAction
             catch (Exception)
             {
                 conn.Close();
+                throw;
             }
         }
     }

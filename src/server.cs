@@ -2,7 +2,8 @@
  * Copies server records from the old kvm table into the new server table. getServerlist_SA30 reads
  * kvm rows ordered by kid into arrays indexed by the SA30 enum. syncServerTable_SA31 inserts the
  * name, url, account and ts of each, leaving sid out. Both methods open and close the connection
- * themselves and swallow errors after closing it; on failure the getter returns null.
+ * themselves and close it on an error; then the getter returns null and the sync passes the
+ * error on.
  */
 using System;
 using System.Collections.Generic;
@@ -39,7 +40,7 @@ namespace CustomAction
 
         private static string escapeValue(string value)
         {
-            return value == null ? null : value.Replace("'", "''");
+            return value == null ? "null" : "'" + value.Replace("'", "''") + "'";
         }
 
         public void syncServerTable_SA31 (NpgsqlConnection conn, List<string[]> serverlist_SA30)        //convert previous server table and insert into the new table
@@ -50,8 +51,8 @@ namespace CustomAction
                 foreach (string[] server in serverlist_SA30)
                 {
                     // Four quoted values go in, each escaped, so quotes inside a name or url
-                    // survive as literal characters.
-                    string cmdstr = "insert into server ({0},{1},{2},{3}) values('{4}','{5}','{6}','{7}')";
+                    // survive as literal characters; an old NULL goes in as null.
+                    string cmdstr = "insert into server ({0},{1},{2},{3}) values({4},{5},{6},{7})";
                     cmdstr = string.Format(cmdstr, server_enum_SA31.name, server_enum_SA31.url, server_enum_SA31.account,
                         server_enum_SA31.ts, escapeValue(server[(int)server_enum_SA30.name]), escapeValue(server[(int)server_enum_SA30.url]),
                         escapeValue(server[(int)server_enum_SA30.account]), escapeValue(server[(int)server_enum_SA30.ts]));
@@ -63,6 +64,7 @@ namespace CustomAction
             catch (Exception)
             {
                 conn.Close();
+                throw;
             }
         }
 
@@ -81,7 +83,7 @@ namespace CustomAction
                     string[] server = new string[(int)server_enum_SA30.count];                    
                     for (int i = 0; i < reader.FieldCount; i+=1)
                     {
-                        server[i] = reader[i].ToString();
+                        server[i] = reader.IsDBNull(i) ? null : reader[i].ToString();
                     }
                     serverlist.Add(server);
                 }

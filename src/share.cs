@@ -1,8 +1,8 @@
 /*
  * Copies account-to-account share links into the new database. syncShareTable_SA31 inserts every
  * old share row and translates both the source and destination account ids by account name through
- * the old and new account lists. ts is copied and sid is left for the database to assign. Errors
- * close the connection and skip the remaining rows silently.
+ * the old and new account lists. ts is copied and sid is left for the database to assign. An error
+ * closes the connection, skips the remaining rows and goes on to the caller.
  */
 using System;
 using System.Collections.Generic;
@@ -88,7 +88,7 @@ namespace CustomAction
 
                 conn.Close();
             }
-            catch (Exception e) { conn.Close(); }
+            catch (Exception e) { conn.Close(); throw; }
         }
         /// <summary>
         /// Reads all old share rows ordered by sid as 4-slot string arrays, or returns null on any
