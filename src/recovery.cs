@@ -112,9 +112,9 @@ namespace CustomAction
                 conn.Open();
                 foreach (string[] item in recoverylist_SA30)
                 {
-                    // Placeholder {22}, the empty capability, alone is quoted, because escapeValue and
-                    // getLatestbackupTime already supply either null or a quoted literal; quoting
-                    // again would turn null into the text 'null'.
+                    // Placeholder {22}, the empty capability, alone is quoted, because escapeValue
+                    // and getLatestbackupTime already supply either null or a quoted literal;
+                    // quoting again would turn null into the text 'null'.
                     string cmdstr = "insert into recovery ({0},{1},{2},{3},{4},{5},{6},{7},{8},{9},{10},{11}) values({12},{13},{14}," +
                         "{15},{16},{17},{18},{19},{20},{21},'{22}',{23})";
                     // Twelve columns receive the mapped device id, eight copied old fields, the
