@@ -15,8 +15,8 @@ namespace CustomAction
 
             // Relies on the bin folder appended to PATH above to find dropdb.exe.
             string runCmd = @"dropdb.exe --host localhost --username postgres --no-password  ""SA30""";
-            RunCmd ql = new RunCmd(runCmd, @"C:\dumpResult.txt", true, "Append", "DB Clean");
-            ql.Result();
+            RunCmd run = new RunCmd(runCmd, @"C:\dumpResult.txt", true, "Append", "DB Clean");
+            run.Result();
         }
     }
 }

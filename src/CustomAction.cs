@@ -47,8 +47,8 @@ namespace CustomAction
         {
             try
             {
-                string AppFolder = Context.Parameters["PARAM"].ToString().Split('|')[0].ToString();
-                string TempFolder = Context.Parameters["PARAM"].ToString().Split('|')[1].ToString();
+                string AppFolder = Context.Parameters["PARAM"].Split('|')[0];
+                string TempFolder = Context.Parameters["PARAM"].Split('|')[1];
 
                 bool NodeInstalled = IsNodeJsInstalled();
                 if(NodeInstalled == false)

@@ -170,10 +170,10 @@ namespace CustomAction
         public static ActionResult RestoreXmlDataFrom21(Session session)
         {
             session.Log("RestoreXmlDataFrom21");
-            string strVatality1 = GetRegValue(@"Software\Advantech\SUSIAccess Agent", "Version");
-            if(strVatality1.ToString().ToLower() != "notexit")
+            string strVersion = GetRegValue(@"Software\Advantech\SUSIAccess Agent", "Version");
+            if(strVersion.ToLower() != "notexit")
             { 
-                string[] Version = strVatality1.Split('.');
+                string[] Version = strVersion.Split('.');
 
                 if (Version[0] == "2" && Version[1] == "1")
                 {
@@ -245,7 +245,6 @@ namespace CustomAction
         {
             session.Log("checkBackUpFileNameRole");
             string BackupFileName = session["BACKUP_FILE_NAME"];
-            IsNumandEG(BackupFileName);
             session["IS_BACKUPNAME_PASS"] = IsNumandEG(BackupFileName).ToString();
             return ActionResult.Success;
         }
@@ -261,7 +260,6 @@ namespace CustomAction
             session.Log("CheckZipContent");
             bool isLegalZipFile = false;
             string RestoreFilePathSetByUser = session["RESTORE_FILE_PATH_SET_BY_USER"];
-            string ProductVersion = session["ProductVersion"];
             string extenstion = Path.GetExtension(RestoreFilePathSetByUser);
 
             //check .zip File
@@ -752,7 +750,6 @@ namespace CustomAction
             session.Log("Initial SA30 DB");
             string AllUserPassword = session["AI_SQL_PASSWORD"];
             string postgresqlDir = session["POSTGRESQL_DIR"];
-            string AppDir = session["APPDIR"];
             InitialPostgresSA30 InitialDB_CMD = new InitialPostgresSA30();
             InitialDB_CMD.CreateSA30DB(postgresqlDir, AllUserPassword);
            
@@ -811,7 +808,6 @@ namespace CustomAction
         {
 
             session.Log("Restore DB by Using Old DB");
-            string IsUserNeedToRestoreDB = session["IS_USER_NEED_TO_RESTORE_DB"];
             string AllUserPassword = session["AI_SQL_PASSWORD"];
             string AppDir = session["APPDIR"];
             string RestoreFilePathSetByUser = session["RESTORE_FILE_PATH_SET_BY_USER"];
@@ -932,7 +928,6 @@ namespace CustomAction
             string serverxmlpath = session["APPDIR"] + "server.xml";
             string filepath = session["TOMCAT_DIR"] + "conf\\server.xml";
             string tomcat = session["TOMCAT_DIR"] + "bin\\tomcat7.exe";
-            string db_passwd = session["AI_SQL_PASSWORD"];
 
             System.Diagnostics.Process pro1;
             pro1 = new System.Diagnostics.Process();

@@ -129,7 +129,7 @@ namespace CustomAction
             ///
             /// INICIO DA INSTALAÇÃO CONFIGURAÇÃO DO SOFTCRED
             ///
-            var softcredselecionado = Context.Parameters["SOFTCRED"].ToString().Equals("1") ? "S" : "N";
+            var softcredselecionado = Context.Parameters["SOFTCRED"].Equals("1") ? "S" : "N";
             // Only a SOFTCRED value of exactly "1" selects the SoftCred setup. Any other value
             // skips it.
             if (softcredselecionado.ToUpper().Equals("S"))
@@ -172,8 +172,6 @@ namespace CustomAction
 
             ProcessStartInfo myp = new ProcessStartInfo();
 
-            string pathinstalacao = Context.Parameters["ProgramFilesFolder"];
-
             myp.FileName = @"c:\InstalacaoAutoServico\InstaladorAS.bat";
             myp.Arguments = usuario + " " + senha + " " + ipservidor + " 1521 " + nomeservico;
 
@@ -181,11 +179,11 @@ namespace CustomAction
 
             //here we create a key where our own software settings will be stored
             //useing CreateSubKey will create the key and open it, if the key already exists, it will be opened
-            RegistryKey rkPowerPoint = Registry.LocalMachine.CreateSubKey("Software\\Faturamento2075");
+            RegistryKey rkFaturamento = Registry.LocalMachine.CreateSubKey("Software\\Faturamento2075");
 
             //grava a data da instalação
-            rkPowerPoint.SetValue("datainstalacao", System.DateTime.Now.ToString());
-            rkPowerPoint.Close();
+            rkFaturamento.SetValue("datainstalacao", System.DateTime.Now.ToString());
+            rkFaturamento.Close();
 
             var usuariofaturamento = "caixa";
             var senhafaturamento = "caixa";
