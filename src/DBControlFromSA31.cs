@@ -31,7 +31,7 @@ namespace CustomAction
             drop_language(pgConn_SA31);
             create_language(pgConn_SA31);
 
-            mylanguage.syncRoleTable_SA31(pgConn_SA31, languagelist);
+            mylanguage.syncLanguageTable_SA31(pgConn_SA31, languagelist);
         }
         private class language
         {
@@ -68,7 +68,7 @@ namespace CustomAction
                         string[] languageRow = new string[(int)language_enum.count];
                         for (int i = 0; i < dr.FieldCount; i++)
                         {
-                            languageRow[i] = (dr[i]).ToString();
+                            languageRow[i] = dr[i].ToString();
                         }
                         languagelist.Add(languageRow);
                     }
@@ -86,14 +86,14 @@ namespace CustomAction
             /// transaction. A failing row, such as one with a duplicate tag, stops the loop, leaves
             /// the rows already inserted and goes on to the caller.
             /// </summary>
-            public void syncRoleTable_SA31(NpgsqlConnection conn, List<String[]> languagelist_org)
+            public void syncLanguageTable_SA31(NpgsqlConnection conn, List<String[]> languagelist_org)
             {
                 try
                 {
                     conn.Open();
                     foreach (String[] languageRow in languagelist_org)
                     {
-                        var syncRole = String.Format("insert into language ({0}, {1}, {2}, {3}, {4}, {5}) values(@lid, @tag, @en_us, @zh_tw, @zh_cn, @ja_jp)", language_enum.lid.ToString(), language_enum.tag.ToString(), language_enum.en_us.ToString(), language_enum.zh_tw.ToString(), language_enum.zh_cn.ToString(), language_enum.ja_jp.ToString());
+                        var syncRole = String.Format("insert into language ({0}, {1}, {2}, {3}, {4}, {5}) values(@lid, @tag, @en_us, @zh_tw, @zh_cn, @ja_jp)", language_enum.lid, language_enum.tag, language_enum.en_us, language_enum.zh_tw, language_enum.zh_cn, language_enum.ja_jp);
                         var insertLanguage = new NpgsqlCommand(syncRole, conn);
                         // lid is parsed back to a long for the bigint column; a non-numeric value
                         // throws and ends the loop.
@@ -122,7 +122,7 @@ namespace CustomAction
             try
             {
                 conn.Open();
-                var dropCommand = String.Format(@"drop table language");
+                var dropCommand = @"drop table language";
                 var dropLanguage = new NpgsqlCommand(dropCommand, conn);
                 dropLanguage.ExecuteNonQuery();
                 conn.Close();
@@ -141,7 +141,7 @@ namespace CustomAction
             try
             {
                 conn.Open();
-                var createCommand = String.Format(@"create table language(lid bigserial constraint PK_LANGUAGE_LID primary key not null, tag character varying(256) constraint UNI_LANGUAGE_TAG unique not null, en_us character varying(256) not null, zh_tw character varying(256) not null,zh_cn character varying(256) not null,ja_jp character varying(256) not null)");
+                var createCommand = @"create table language(lid bigserial constraint PK_LANGUAGE_LID primary key not null, tag character varying(256) constraint UNI_LANGUAGE_TAG unique not null, en_us character varying(256) not null, zh_tw character varying(256) not null,zh_cn character varying(256) not null,ja_jp character varying(256) not null)";
                 var createLanguage = new NpgsqlCommand(createCommand, conn);
                 createLanguage.ExecuteNonQuery();
                 conn.Close();

@@ -162,26 +162,26 @@ namespace CustomAction
             List<string[]> m_acut_30 = acut.getAccountlist_SA30(conn30);
             List<string[]> m_acut_31 = acut.getAccountlist_SA31(conn31);
 
-            string sa31_compare_gnane = null;
+            string sa31_compare_gname = null;
             string sa31_compare_acutID = null;
             //Step.1 find SA30 group name by old GID
             foreach (string[] sa30devgrp in m_devgroup_30) {
                 // Group rows are read as [0] ID, [1] name, [2] owning account ID.
                 if( sa30devgrp[0].Equals(oldGid)){
-                    sa31_compare_gnane = sa30devgrp[1];
+                    sa31_compare_gname = sa30devgrp[1];
                     sa31_compare_acutID = getMappingId_acut(sa30devgrp[2], m_acut_30 , m_acut_31);
                     break;
                 }
             }
             
             //Step.2 mapping by SA30_GID-name and sa30_ACT-id
-            if (sa31_compare_gnane != null) {
+            if (sa31_compare_gname != null) {
                 foreach (string[] sa31devgrp in m_devgroup_31)
                 {
                     // Both the name and the mapped owner must match. When the owner could not be
                     // mapped, the compare ID is "-1" and only a group whose account column is "-1"
                     // can match.
-                    if( sa31devgrp[1].Equals(sa31_compare_gnane) && sa31devgrp[2].Equals(sa31_compare_acutID)){
+                    if( sa31devgrp[1].Equals(sa31_compare_gname) && sa31devgrp[2].Equals(sa31_compare_acutID)){
                         mappingGid = sa31devgrp[0];
                         break;
                     }
@@ -484,8 +484,8 @@ namespace CustomAction
             collection.CreateIndex(eventIndex);
 
             device dev = new device();
-            List<string[]> m_deivce_30 = dev.getDevicelist_SA30(conn30);
-            List<string[]> m_deivce_31 = dev.getDevicelist_SA31(conn31);
+            List<string[]> m_device_30 = dev.getDevicelist_SA30(conn30);
+            List<string[]> m_device_31 = dev.getDevicelist_SA31(conn31);
             account acut = new account();
             List<string[]> m_acut_30 = acut.getAccountlist_SA30(conn30);
             List<string[]> m_acut_31 = acut.getAccountlist_SA31(conn31);
@@ -505,7 +505,7 @@ namespace CustomAction
                 {
                     DateTime evt_timestamp = DateTime.Parse(sa30data[(int)eventTable.event_30_enum.ts]);
                     // Devices and accounts that cannot be remapped are stored with ID 1.
-                    string device_id = getMappingDeviceID(sa30data[(int)eventTable.event_30_enum.device_id], m_deivce_30, m_deivce_31);
+                    string device_id = getMappingDeviceID(sa30data[(int)eventTable.event_30_enum.device_id], m_device_30, m_device_31);
                     string account_id = getMappingAccountID(sa30data[(int)eventTable.event_30_enum.account_id], m_acut_30, m_acut_31);
 
                     // Field names come from event_30_enum.ToString, so they match the SA30 column
@@ -583,35 +583,35 @@ namespace CustomAction
             wol wakeonlan = new wol();
             List<string[]> wakeonlanlist_30 = wakeonlan.getWollist_SA30(conn30);
 
-            devicestate devicestaet = new devicestate();
-            List<string[]> devicestatelist_30 = devicestaet.getDevicestatelist_SA30(conn30);
+            devicestate devstate = new devicestate();
+            List<string[]> devicestatelist_30 = devstate.getDevicestatelist_SA30(conn30);
 
 
             device dev = new device();
-            List<string[]> m_deivce_30 = dev.getDevicelist_SA30(conn30);
+            List<string[]> m_device_30 = dev.getDevicelist_SA30(conn30);
             List<string[]> m_devgroup_31 = dg.getDevicegrouplist_SA31(conn31);
             List<string[]> m_map_31 = mp.getMaplist_SA31(conn31);
-            dev.syncDeviceTable_SA31(conn31, m_deivce_30, m_devgroup_30, m_devgroup_31 , m_acut_30 , m_acut_31 ,m_map_30 , m_map_31 , devicestatelist_30 , wakeonlanlist_30);
+            dev.syncDeviceTable_SA31(conn31, m_device_30, m_devgroup_30, m_devgroup_31 , m_acut_30 , m_acut_31 ,m_map_30 , m_map_31 , devicestatelist_30 , wakeonlanlist_30);
 
             rulestatus alarm = new rulestatus();
             alarm.syncRulestatusTable_SA31(conn31);
 
             onoff pwron = new onoff();
             List<string[]> m_onoff_30 = pwron.getOnofflist_SA30(conn30);
-            List<string[]> m_deivce_31 = dev.getDevicelist_SA31(conn31);
-            pwron.syncOnoffTable_SA31(conn31, m_onoff_30, m_deivce_30, m_deivce_31);
+            List<string[]> m_device_31 = dev.getDevicelist_SA31(conn31);
+            pwron.syncOnoffTable_SA31(conn31, m_onoff_30, m_device_30, m_device_31);
 
             protection wdog = new protection();
             List<string[]> m_protection_30 = wdog.getProtectionlist_SA30(conn30);
-            wdog.syncProtectionTable_SA31(conn31, m_protection_30, m_deivce_30, m_deivce_31);
+            wdog.syncProtectionTable_SA31(conn31, m_protection_30, m_device_30, m_device_31);
 
             recovery rvery = new recovery();
             List<string[]> m_recovery_30 = rvery.getRecoverylist_SA30(conn30);
-            rvery.syncRecoveryTable_SA31(conn31, m_recovery_30, m_deivce_30, m_deivce_31);
+            rvery.syncRecoveryTable_SA31(conn31, m_recovery_30, m_device_30, m_device_31);
 
             kvm strmng = new kvm();
             List<string[]> m_kvm_30 = strmng.getKvmlist_SA30(conn30);
-            strmng.syncKvmTable_SA31(conn31, m_kvm_30, m_deivce_30, m_deivce_31);
+            strmng.syncKvmTable_SA31(conn31, m_kvm_30, m_device_30, m_device_31);
 
             // Runs last, after every step that takes the role lists.
             rle.modifyRoleNameSA30ToSA31(conn31);
@@ -638,18 +638,18 @@ namespace CustomAction
         /// then returns [0] of the first SA31 row with that MAC. Returns "1" when either lookup
         /// fails.
         /// </summary>
-        private string getMappingDeviceID(string oldID, List<string[]> m_deivce_30, List<string[]> m_deivce_31)
+        private string getMappingDeviceID(string oldID, List<string[]> m_device_30, List<string[]> m_device_31)
         {
             string mappingDevId = "1";
             string deviceMAC = null;
-            foreach(string[] sa30dev in m_deivce_30)            {
+            foreach(string[] sa30dev in m_device_30)            {
                 if (sa30dev[0].Equals(oldID)) {
                     deviceMAC = sa30dev[1];
                     break;
                 }
             }
             if (deviceMAC != null) {
-                foreach (string[] sa31dev in m_deivce_31)
+                foreach (string[] sa31dev in m_device_31)
                 {
                     if (sa31dev[1].Equals(deviceMAC))
                     {

@@ -72,7 +72,7 @@ namespace CustomAction
                 while (data.Read())
                 {
                     // Returns null instead of a list if anything throws.
-                    string[] dt = new string[12];
+                    string[] dt = new string[(int)event_30_enum.count];
                     for (int i = 0; i < data.FieldCount; i++)
                     {
                         dt[i] = data[i].ToString();

@@ -125,12 +125,12 @@ namespace CustomAction
                 {
                     // Sized to the 9 old columns: a NULL column stays null, and a table with more
                     // than 9 columns throws, which makes the method return null.
-                    string[] protection = new string[(int)onoff_enum_SA30.count];                    
+                    string[] onoff = new string[(int)onoff_enum_SA30.count];                    
                     for (int i = 0; i < reader.FieldCount; i+=1)
                     {
-                        protection[i] = reader.IsDBNull(i) ? null : reader[i].ToString();
+                        onoff[i] = reader.IsDBNull(i) ? null : reader[i].ToString();
                     }
-                    onofflist.Add(protection);
+                    onofflist.Add(onoff);
                 }
                 conn.Close();
             }
