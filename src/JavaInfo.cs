@@ -32,7 +32,7 @@ namespace CustomAction
             string JRE_RegUnder = @"SOFTWARE\JavaSoft\Java Runtime Environment"; //Java jre registry path
             string JRE_RegValueKey = @"JavaHome"; //JAVA_REG_VALUE_KEY
             string JRE_RegCurrentVersion = @"CurrentVersion";
-            if (HaveReg(JRE_RegUnder) == true)
+            if (HaveReg(JRE_RegUnder))
             {
                 RegistryKey regKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
                 switch (_jreBit)

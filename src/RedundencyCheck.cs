@@ -114,44 +114,40 @@ namespace CustomAction
         /// </summary>
         public List<String[]> getserveridlist(String redundancyConfig)
         {
-            int lineWritten = 0;
             string line = null;
             List<String[]> serveridlist = new List<String[]>();
             StreamReader sr = new StreamReader(redundancyConfig);
             while ((line = sr.ReadLine()) != null)
             {
                 line = line.Replace('{', ' ').Replace('}',' ').Trim();
-                Array serverInfoList = line.Split(',');
+                String[] serverInfoList = line.Split(',');
                 String[] serverinfo = new String[(int)redundencyConfigTags.count];
                 foreach (String tag_value in serverInfoList)
                 {
                     // Only the text between the first and second colon becomes the value, so a
                     // value that itself contains a colon is cut there.
-                    Array tagInfo = tag_value.Split(':');
+                    String[] tagInfo = tag_value.Split(':');
                     if (tagInfo.Length != 0)
                     {
-                        if (tagInfo.GetValue(0).ToString().ToLower().Replace('"', ' ').Trim().Equals("id"))
+                        if (tagInfo[0].ToLower().Replace('"', ' ').Trim().Equals("id"))
                         {
-                            serverinfo[(int)redundencyConfigTags.id] = tagInfo.GetValue(1).ToString().ToLower().Replace('"', ' ').Trim();
+                            serverinfo[(int)redundencyConfigTags.id] = tagInfo[1].ToLower().Replace('"', ' ').Trim();
                         }
-                        else if(tagInfo.GetValue(0).ToString().ToLower().Replace('"', ' ').Trim().Equals("httpport"))
+                        else if(tagInfo[0].ToLower().Replace('"', ' ').Trim().Equals("httpport"))
                         {
-                            serverinfo[(int)redundencyConfigTags.httpport] = tagInfo.GetValue(1).ToString().ToLower().Replace('"', ' ').Trim();
+                            serverinfo[(int)redundencyConfigTags.httpport] = tagInfo[1].ToLower().Replace('"', ' ').Trim();
                         }
-                        else if (tagInfo.GetValue(0).ToString().ToLower().Replace('"', ' ').Trim().Equals("ip"))
+                        else if (tagInfo[0].ToLower().Replace('"', ' ').Trim().Equals("ip"))
                         {
-                            serverinfo[(int)redundencyConfigTags.ip] = tagInfo.GetValue(1).ToString().ToLower().Replace('"', ' ').Trim();
+                            serverinfo[(int)redundencyConfigTags.ip] = tagInfo[1].ToLower().Replace('"', ' ').Trim();
                         }
-                        else if (tagInfo.GetValue(0).ToString().ToLower().Replace('"', ' ').Trim().Equals("ssl"))
+                        else if (tagInfo[0].ToLower().Replace('"', ' ').Trim().Equals("ssl"))
                         {
-                            serverinfo[(int)redundencyConfigTags.ssl] = tagInfo.GetValue(1).ToString().ToLower().Replace('"', ' ').Trim();
+                            serverinfo[(int)redundencyConfigTags.ssl] = tagInfo[1].ToLower().Replace('"', ' ').Trim();
                         }
                     }
                 }
                 serveridlist.Add(serverinfo);
-
-
-                lineWritten++;
             }
             sr.Close();
             return serveridlist;
@@ -165,7 +161,6 @@ namespace CustomAction
         public String[] getmongodbConfigInfo(String mongodbConfig)
         {
             String[] mongodbInfo = new String[(int)mongodbConfigTags.count];
-            int lineWritten = 0;
             string line = null;
             StreamReader sr = new StreamReader(mongodbConfig);
             while ((line = sr.ReadLine()) != null)
@@ -181,7 +176,6 @@ namespace CustomAction
                 {
                     mongodbInfo[(int)mongodbConfigTags.logpath] = line;
                 }
-                lineWritten++;
             }
             sr.Close();
             return mongodbInfo;
@@ -200,29 +194,27 @@ namespace CustomAction
             }
             StreamWriter sw = new StreamWriter(targetFile);
             StreamReader sr = new StreamReader(sourceFile);
-            int lineWritten = 0;
             string line = null;
             while ((line = sr.ReadLine()) != null)
             {
                 String originLine = "";
                 if (line.ToLower().Contains("dbpath"))
                 {
-                    originLine = (String)mongodbConfigInfo.GetValue((int)mongodbConfigTags.dbpath);
+                    originLine = mongodbConfigInfo[(int)mongodbConfigTags.dbpath];
                 }
                 else if(line.ToLower().Contains("cachesizegb"))
                 {
-                    originLine = (String)mongodbConfigInfo.GetValue((int)mongodbConfigTags.cacheSizeGB);
+                    originLine = mongodbConfigInfo[(int)mongodbConfigTags.cacheSizeGB];
                 }
                 else if(line.ToLower().Contains("path"))
                 {
-                    originLine = (String)mongodbConfigInfo.GetValue((int)mongodbConfigTags.logpath);
+                    originLine = mongodbConfigInfo[(int)mongodbConfigTags.logpath];
                 }
                 else
                 {
                     originLine = line;
                 }
                 sw.WriteLine(originLine);
-                lineWritten++;
             }
             sr.Close();
             sw.Close();
@@ -242,22 +234,21 @@ namespace CustomAction
             }
             StreamWriter sw = new StreamWriter(targetFile);
             StreamReader sr = new StreamReader(sourceFile);
-            int lineWritten = 0;
             string line = null;
             while ((line = sr.ReadLine()) != null)
             {
                 String originLine = "";
                 if (line.ToLower().Contains("dbpath"))
                 {
-                    originLine = (String)mongodbConfigInfo.GetValue((int)mongodbConfigTags.dbpath);
+                    originLine = mongodbConfigInfo[(int)mongodbConfigTags.dbpath];
                 }
                 else if (line.ToLower().Contains("cachesizegb"))
                 {
-                    originLine = (String)mongodbConfigInfo.GetValue((int)mongodbConfigTags.cacheSizeGB);
+                    originLine = mongodbConfigInfo[(int)mongodbConfigTags.cacheSizeGB];
                 }
                 else if (line.ToLower().Contains("path"))
                 {
-                    originLine = (String)mongodbConfigInfo.GetValue((int)mongodbConfigTags.logpath);
+                    originLine = mongodbConfigInfo[(int)mongodbConfigTags.logpath];
                 }
                 else if (line.ToLower().Contains("replication") || line.ToLower().Contains("replsetname") || line.ToLower().Contains("security") || line.ToLower().Contains("keyfile"))
                 {
@@ -268,7 +259,6 @@ namespace CustomAction
                     originLine = line;
                 }
                 sw.WriteLine(originLine);
-                lineWritten++;
             }
             sr.Close();
             sw.Close();
@@ -287,7 +277,6 @@ namespace CustomAction
             }
             StreamWriter sw = new StreamWriter(targetFile);
             StreamReader sr = new StreamReader(sourceFile);
-            int lineWritten = 0;
             string line = null;
             while ((line = sr.ReadLine()) != null)
             {
@@ -301,7 +290,6 @@ namespace CustomAction
                     originLine = line;
                 }
                 sw.WriteLine(originLine);
-                lineWritten++;
             }
             sr.Close();
             sw.Close();

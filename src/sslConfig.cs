@@ -50,7 +50,7 @@ namespace CustomAction
         {
             XmlDocument xdoc = new XmlDocument();
             xdoc.Load(serverFile);
-            XmlNode pgNode = xdoc.SelectSingleNode("/Server/Service");
+            XmlNode serviceNode = xdoc.SelectSingleNode("/Server/Service");
             XmlElement connect = xdoc.CreateElement("Connector");
             connect.SetAttribute("SSLEnabled", "true");
             connect.SetAttribute("acceptCount", "100");
@@ -71,7 +71,7 @@ namespace CustomAction
             connect.SetAttribute("compressionMinSize", "2048");
             connect.SetAttribute("noCompressionUserAgents", "gozilla, traviata");
             connect.SetAttribute("compressableMimeType", "text/html,text/xml,text/plain,text/css,text/javascript,application/javascript");
-            pgNode.AppendChild(connect);
+            serviceNode.AppendChild(connect);
 
             XmlElement connect_http = xdoc.CreateElement("Connector");
             connect_http.SetAttribute("port", httpPort.ToString());
@@ -83,12 +83,12 @@ namespace CustomAction
             connect_http.SetAttribute("compressionMinSize", "2048");
             connect_http.SetAttribute("noCompressionUserAgents", "gozilla, traviata");
             connect_http.SetAttribute("compressableMimeType", "text/html,text/xml,text/plain,text/css,text/javascript,application/javascript");
-            pgNode.AppendChild(connect_http);
+            serviceNode.AppendChild(connect_http);
 
             // AppendChild on a node already in the tree moves it, so this makes Service the last
             // child of Server.
             xdoc.PreserveWhitespace = true;
-            xdoc.DocumentElement.AppendChild(pgNode);
+            xdoc.DocumentElement.AppendChild(serviceNode);
             xdoc.Save(serverFile);
         }
         /// <summary>
@@ -110,8 +110,8 @@ namespace CustomAction
                 // skipped by the empty catch.
                 try
                 {
-                    String bIsSSLEnable = xn.Attributes["SSLEnabled"].Value;
-                    if (bIsSSLEnable.Equals("true"))
+                    String sslEnabled = xn.Attributes["SSLEnabled"].Value;
+                    if (sslEnabled.Equals("true"))
                     {
                         xn.ParentNode.RemoveChild(xn);
                         bDelOK = true;
@@ -126,9 +126,9 @@ namespace CustomAction
                 {
                     if (bDelhttpCfg)
                     {
-                        String bPort = xn.Attributes["port"].Value;
-                        String bProtocol = xn.Attributes["protocol"].Value;
-                        if (bPort.Equals(Port.ToString()) && bProtocol.Equals("org.apache.coyote.http11.Http11NioProtocol"))
+                        String connectorPort = xn.Attributes["port"].Value;
+                        String connectorProtocol = xn.Attributes["protocol"].Value;
+                        if (connectorPort.Equals(Port.ToString()) && connectorProtocol.Equals("org.apache.coyote.http11.Http11NioProtocol"))
                         {
                             xn.ParentNode.RemoveChild(xn);
                             bDelOK = true;
