@@ -893,7 +893,7 @@ namespace CustomAction
                 /* end: check the content of restore file */
                 /* end: delete unzip file */
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 session["IS_RESTORE_DB_PROCESS_FAIL"] = "TRUE";
                 RestoreFilePathSetByUser = RestoreFilePathSetByUser.Replace(".zip", "");

@@ -160,7 +160,7 @@ namespace CustomAction
                     throw new Exception("Não foi possível realizar conexão com a instância XE no banco de dados. Caso não exista nenhum instalado, instale o Oracle 10g Express Edition.");
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 throw new Exception("Não foi possível realizar conexão com a instância XE no banco de dados. Caso não exista nenhum instalado, instale o Oracle 10g Express Edition.");
             }
@@ -215,7 +215,7 @@ namespace CustomAction
                     throw new Exception("Não foi possível realizar conexão com a instância XE no banco de dados. É necessário que o usuário esteja no grupo ora_dba.");
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 throw new Exception("Não foi possível realizar conexão com a instância XE no banco de dados. É necessário que o usuário esteja no grupo ora_dba.");
             }

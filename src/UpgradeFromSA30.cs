@@ -282,7 +282,7 @@ namespace CustomAction
                     }
                     sa31doc.Save(target_ConfigFilePath);
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
 
                 }
@@ -439,7 +439,7 @@ namespace CustomAction
                 sa31doc.Save(target_ConfigFilePath);
 
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 bResult = false;
             }

@@ -148,7 +148,7 @@ namespace CustomAction
 
                 conn.Close();
             }
-            catch (Exception e) { conn.Close(); throw; }
+            catch (Exception) { conn.Close(); throw; }
         }
         /// <summary>
         /// Loads every old account row ordered by aid, each as a 17-slot string array, with SQL
@@ -175,7 +175,7 @@ namespace CustomAction
                 }
                 conn.Close();
             }
-            catch (Exception e) { conn.Close(); list = null; }
+            catch (Exception) { conn.Close(); list = null; }
             return list;
         }
         /// <summary>
@@ -201,7 +201,7 @@ namespace CustomAction
                 }
                 conn.Close();
             }
-            catch (Exception e) { conn.Close(); list = null; }
+            catch (Exception) { conn.Close(); list = null; }
             return list;
         }
     }

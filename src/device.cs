@@ -320,7 +320,7 @@ namespace CustomAction
                 }
                 conn.Close();
             }
-            catch (Exception e) { conn.Close(); throw; }
+            catch (Exception) { conn.Close(); throw; }
 
 
         }
@@ -348,7 +348,7 @@ namespace CustomAction
                 }
                 conn.Close();
             }
-            catch (Exception e) { conn.Close(); list = null; }
+            catch (Exception) { conn.Close(); list = null; }
             return list;
         }
 
@@ -375,7 +375,7 @@ namespace CustomAction
                 }
                 conn.Close();
             }
-            catch (Exception e) { conn.Close(); list = null; }
+            catch (Exception) { conn.Close(); list = null; }
             return list;
         }
     }

@@ -118,7 +118,7 @@ namespace CustomAction
                 }
                 conn.Close();
             }
-            catch (Exception e) { conn.Close(); throw; }
+            catch (Exception) { conn.Close(); throw; }
         }
         /// <summary>
         /// Reads all old groups ordered by gid as 7-slot string arrays, or returns null on any
@@ -144,7 +144,7 @@ namespace CustomAction
                 }
                 conn.Close();
             }
-            catch (Exception e) { conn.Close(); list = null; }
+            catch (Exception) { conn.Close(); list = null; }
             return list;
         }
         /// <summary>
@@ -170,7 +170,7 @@ namespace CustomAction
                 }
                 conn.Close();
             }
-            catch (Exception e) { conn.Close(); list = null; }
+            catch (Exception) { conn.Close(); list = null; }
             return list;
         }
     }

@@ -53,7 +53,7 @@ namespace CustomAction
 
                 conn.Close();
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 conn.Close();
             }
@@ -82,7 +82,7 @@ namespace CustomAction
 
                 conn.Close();
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 conn.Close();
                 eventlist = null;

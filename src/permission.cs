@@ -109,7 +109,7 @@ namespace CustomAction
 
                 conn.Close();
             }
-            catch (Exception e) { conn.Close(); throw; }
+            catch (Exception) { conn.Close(); throw; }
         }
         /// <summary>
         /// Reads all old permission rows ordered by pid as 3-slot string arrays, or returns null on
@@ -135,7 +135,7 @@ namespace CustomAction
                 }
                 conn.Close();
             }
-            catch (Exception e) { conn.Close(); list = null; }
+            catch (Exception) { conn.Close(); list = null; }
             return list;
         }
     }

@@ -88,7 +88,7 @@ namespace CustomAction
 
                 conn.Close();
             }
-            catch (Exception e) { conn.Close(); throw; }
+            catch (Exception) { conn.Close(); throw; }
         }
         /// <summary>
         /// Reads all old share rows ordered by sid as 4-slot string arrays, or returns null on any
@@ -114,7 +114,7 @@ namespace CustomAction
                 }
                 conn.Close();
             }
-            catch (Exception e) { conn.Close(); list = null; }
+            catch (Exception) { conn.Close(); list = null; }
             return list;
         }
     }
