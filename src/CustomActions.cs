@@ -31,20 +31,20 @@ namespace CustomAction
             string customerPortNumber = session["EDIT_GET_CUSTOMER_VNC_PORTNUMBER"];
 
             bool isPortNumberRight = true;
-            Regex objNotIntegerPattern = new Regex("^[0-9]*$");
+            Regex objIntegerPattern = new Regex("^[0-9]*$");
             Regex whiteSpacePattern = new Regex(@"\s");
 
 
             if (customerPortNumber.Length < 6 && customerPortNumber.Length > 0)
             {
 
-                if (!objNotIntegerPattern.IsMatch(customerPortNumber) || customerPortNumber == "" || Int64.Parse(customerPortNumber) < 1024 ||
+                if (!objIntegerPattern.IsMatch(customerPortNumber) || customerPortNumber == "" || Int64.Parse(customerPortNumber) < 1024 ||
 
                     Int64.Parse(customerPortNumber) > 65535)
                 {
                     if (!whiteSpacePattern.IsMatch(customerPortNumber))
                     {
-                        if (!objNotIntegerPattern.IsMatch(customerPortNumber) || Int64.Parse(customerPortNumber) != 80)
+                        if (!objIntegerPattern.IsMatch(customerPortNumber) || Int64.Parse(customerPortNumber) != 80)
                         {
                             isPortNumberRight = false;
                         }
@@ -76,16 +76,16 @@ namespace CustomAction
             string httpPortNumber = session["AI_TOMCAT_HTTP_PORT"];
 
             bool isPortNumberRight = true;
-            Regex objNotIntegerPattern = new Regex("^[0-9]*$");
+            Regex objIntegerPattern = new Regex("^[0-9]*$");
 
             if (httpPortNumber.Length < 6 && httpPortNumber.Length > 0)
             {
 
-                if (!objNotIntegerPattern.IsMatch(httpPortNumber) || httpPortNumber == "" || Int64.Parse(httpPortNumber) < 1024 ||
+                if (!objIntegerPattern.IsMatch(httpPortNumber) || httpPortNumber == "" || Int64.Parse(httpPortNumber) < 1024 ||
 
                     Int64.Parse(httpPortNumber) > 65535)
                 {
-                    if (!objNotIntegerPattern.IsMatch(httpPortNumber) || Int64.Parse(httpPortNumber) != 80)
+                    if (!objIntegerPattern.IsMatch(httpPortNumber) || Int64.Parse(httpPortNumber) != 80)
                     {
                         isPortNumberRight = false;
                     }
@@ -260,12 +260,12 @@ namespace CustomAction
             session.Log("CheckZipContent");
             bool isLegalZipFile = false;
             string RestoreFilePathSetByUser = session["RESTORE_FILE_PATH_SET_BY_USER"];
-            string extenstion = Path.GetExtension(RestoreFilePathSetByUser);
+            string extension = Path.GetExtension(RestoreFilePathSetByUser);
 
             //check .zip File
             string unzipTempFilename = "UserDBBackup.backup";
             string settingFile = "Setting.xml";
-            if (extenstion == ".zip")
+            if (extension == ".zip")
             {
                 UnZipFiles zip = new UnZipFiles();
                 if (zip.UnZipFileToTemp(RestoreFilePathSetByUser, String.Empty, unzipTempFilename, settingFile))
@@ -479,7 +479,7 @@ namespace CustomAction
             postgresqlDir = postgresqlDir + postgreVer + "\\";
 
             string dbBackupFolderName = backupFileName;
-            string tempBackpFileName = "UserDBBackup.backup";
+            string tempBackupFileName = "UserDBBackup.backup";
 
             //image
             string source_image_loc = @"WebApp\images\eMap";
@@ -493,9 +493,9 @@ namespace CustomAction
             {
                 if (IsUserNeedToBackupDB == "TRUE")
                 {
-                    BackupDBCMD BackDb = new BackupDBCMD(postgresqlDir, BackupPostgresPassword, backupPathSetByUser, dbBackupFolderName, tempBackpFileName);
-                    FileInfo fi = new FileInfo(backupPathSetByUser + "\\" + dbBackupFolderName + "\\" + tempBackpFileName);
-                    if (File.Exists(backupPathSetByUser + "\\" + dbBackupFolderName + "\\" + tempBackpFileName) && fi.Length != 0)
+                    BackupDBCMD BackDb = new BackupDBCMD(postgresqlDir, BackupPostgresPassword, backupPathSetByUser, dbBackupFolderName, tempBackupFileName);
+                    FileInfo fi = new FileInfo(backupPathSetByUser + "\\" + dbBackupFolderName + "\\" + tempBackupFileName);
+                    if (File.Exists(backupPathSetByUser + "\\" + dbBackupFolderName + "\\" + tempBackupFileName) && fi.Length != 0)
                     {
                         string FileName = settingFile;
                         string SourcePath = AppDir;
