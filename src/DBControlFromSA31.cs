@@ -93,8 +93,8 @@ namespace CustomAction
                     conn.Open();
                     foreach (String[] languageRow in languagelist_org)
                     {
-                        var syncRole = String.Format("insert into language ({0}, {1}, {2}, {3}, {4}, {5}) values(@lid, @tag, @en_us, @zh_tw, @zh_cn, @ja_jp)", language_enum.lid, language_enum.tag, language_enum.en_us, language_enum.zh_tw, language_enum.zh_cn, language_enum.ja_jp);
-                        var insertLanguage = new NpgsqlCommand(syncRole, conn);
+                        var insertCommand = String.Format("insert into language ({0}, {1}, {2}, {3}, {4}, {5}) values(@lid, @tag, @en_us, @zh_tw, @zh_cn, @ja_jp)", language_enum.lid, language_enum.tag, language_enum.en_us, language_enum.zh_tw, language_enum.zh_cn, language_enum.ja_jp);
+                        var insertLanguage = new NpgsqlCommand(insertCommand, conn);
                         // lid is parsed back to a long for the bigint column; a non-numeric value
                         // throws and ends the loop.
                         insertLanguage.Parameters.AddWithValue("@lid", long.Parse(languageRow[(int)language_enum.lid]));
